@@ -1,0 +1,62 @@
+using System;
+using com.Jallalia.MediaBridge.Plugin;
+using System.Collections;
+
+using MediaBridge = com.Jallalia.MediaBridge.Plugin;
+using iTunesLib;
+
+namespace com.Jallalia.MediaBridge.Plugin.iTunes
+{
+	/// <summary>
+	/// A playlist backed either by a fixed item list or by a live iTunes playlist whose tracks are
+	/// read on first access.
+	/// </summary>
+	public class PluginPlaylist : MBPlaylist
+	{
+		IITPlaylist playlist;
+		PluginInstance parent;
+		MBItem[] items;
+
+		public PluginPlaylist(PluginInstance parent, ArrayList al)
+		{
+			this.parent = parent;
+			items = new ITMediaItem[al.Count];
+			al.CopyTo(items);
+		} 
+
+		public PluginPlaylist(PluginInstance parent, IITPlaylist playlist)
+		{
+			this.playlist = playlist;
+			this.parent = parent;
+		}
+
+		public MBItem[] Items
+		{
+			get {
+				// Loaded once and then cached, so later changes to the iTunes playlist are not
+				// seen by this object.
+				if (items == null && playlist != null)
+				{
+					IITTrackCollection tracks = playlist.Tracks;
+					int count = tracks.Count;
+					items = new ITMediaItem[count];
+
+					for(int ix=0;ix<count;ix++)
+						items[ix] = new ITMediaItem(tracks.get_ItemByPlayOrder(ix+1));
+				} 
+				return items;
+			}
+		}
+
+		public MBItem this[int index]
+		{
+			get { return Items[index]; }
+		}
+
+		public bool Play(PlayMode mode)
+		{
+			return Play(mode, -1);
+		}
+	}
+	
+}

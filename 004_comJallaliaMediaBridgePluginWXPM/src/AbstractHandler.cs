@@ -1,0 +1,18 @@
+using System;
+
+namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
+{
+	/// <summary>
+	/// Summary description for AbstractHandler.
+	/// </summary>
+	public abstract class AbstractHandler: MarshalByRefObject
+	{
+		/// <summary>
+		/// type uses the same codes as callers: 1 audio, 2 video, 9 picture.
+		/// </summary>
+		public abstract int PlayMediaList(int type, string[] files, bool add);
+		public abstract int Volume {get; set;}
+		public abstract bool GoPage(Guid guidPageId, object pageParameters);
+		public abstract int Dialog(string text, string caption, int dialogType, int timeout, bool isModal);
+	}
+}
