@@ -15,6 +15,7 @@ namespace com.Jallalia.NetworkShared
 		String type;
 		String hostname;
 		int port;
+		IPAddress address = IPAddress.Any;
 		Socket listener;
 		Socket multicaster;
 		Socket multicastSender;
@@ -41,6 +42,16 @@ namespace com.Jallalia.NetworkShared
 		{
 			get { return port;}
 			set {port=value;}
+		}
+
+		/// <summary>
+		/// The address the server runs on: the TCP bind and the interface of the multicast
+		/// membership and sender.
+		/// </summary>
+		public IPAddress Address
+		{
+			get { return address; }
+			set { address = value; }
 		}
 
 		public PSocketServer(String type, int port)
@@ -85,7 +96,7 @@ namespace com.Jallalia.NetworkShared
 			listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			listener.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 
-			IPEndPoint local = new IPEndPoint(IPAddress.Any, port);
+			IPEndPoint local = new IPEndPoint(address, port);
 			listener.Bind(local);
 
 			//multicast
@@ -106,11 +117,12 @@ namespace com.Jallalia.NetworkShared
 			// Any failure here leaves multicastSender null, and replies then throw inside the
 			// listener's catch and are dropped.
 			try {
-				multicaster.SetSocketOption(SocketOptionLevel.IP,SocketOptionName.AddMembership, new MulticastOption(multAddr,IPAddress.Any));
+				multicaster.SetSocketOption(SocketOptionLevel.IP,SocketOptionName.AddMembership, new MulticastOption(multAddr,address));
 				multicaster.SetSocketOption(SocketOptionLevel.IP,SocketOptionName.MulticastLoopback,1);
 				multicaster.SetSocketOption(SocketOptionLevel.IP,SocketOptionName.MulticastTimeToLive,15);
 
 				multicastSender = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+				multicastSender.SetSocketOption(SocketOptionLevel.IP,SocketOptionName.MulticastInterface,address.GetAddressBytes());
 				multicastSender.Connect (dest);
 			}
 			catch (Exception)

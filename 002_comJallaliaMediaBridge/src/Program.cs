@@ -1,0 +1,7 @@
+namespace com.Jallalia.MediaBridge
+{
+	static class Program
+	{
+		static void Main() { }
+	}
+}
