@@ -57,6 +57,34 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 		{
 			return Play(mode, -1);
 		}
+
+		/// <summary>
+		/// Plays item number, or all items for -1, through the working playlist: NewPlaylist
+		/// empties it first and plays its first track; iTunes adds only at the end, so the other
+		/// modes append to it.
+		/// </summary>
+		public bool Play(PlayMode mode, int number)
+		{
+			iTunesApp iTunes = parent.iTunesApp;
+			IITUserPlaylist nrPlaylist = (IITUserPlaylist)iTunes.LibrarySource.Playlists.get_ItemByName(Plugin.NRPlaylistName);
+			if (nrPlaylist == null)
+				nrPlaylist = (IITUserPlaylist)iTunes.CreatePlaylist(Plugin.NRPlaylistName);
+
+			if (mode == PlayMode.NewPlaylist)
+				for (int ix = nrPlaylist.Tracks.Count; ix >= 1; ix--)
+					nrPlaylist.Tracks.get_ItemByPlayOrder(ix).Delete();
+
+			MBItem[] toAdd = (number == -1) ? Items : new MBItem[] { Items[number] };
+			foreach (ITMediaItem item in toAdd)
+			{
+				object track = item.ITunesTrack;
+				nrPlaylist.AddTrack(ref track);
+			}
+
+			if (mode == PlayMode.NewPlaylist && nrPlaylist.Tracks.Count > 0)
+				nrPlaylist.Tracks.get_ItemByPlayOrder(1).Play();
+			return true;
+		}
 	}
 	
 }

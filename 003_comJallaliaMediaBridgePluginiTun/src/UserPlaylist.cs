@@ -19,7 +19,17 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 
 		public void Remove(MBItem[] items)
 		{
-
+			foreach(MBItem item in items)
+			{
+				IITTrackCollection tracks = playlist.Tracks;
+				// Walks backwards because deleting shifts later 1-based indices.
+				for(int ix=tracks.Count;ix>=1;ix--)
+				{
+					IITTrack track = tracks.get_ItemByPlayOrder(ix);
+					if (System.Convert.ToString(track.TrackDatabaseID).Equals(item.UniqueKey))
+						track.Delete();
+				}
+			}
 		}
 
 		public string Name
