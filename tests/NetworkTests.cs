@@ -101,28 +101,29 @@ namespace com.Jallalia.MediaBridge.Tests
 		public void DiscoveryAnswersOnlyRequestsStartingWithC()
 		{
 			PSocketServer server = StartServer("Test", (s, socket) => null, c => { });
+			try
+			{
+				Assert.Equal(0, Discover("X?", "S.Test " + Dns.GetHostName() + " " + server.Port));
+				Assert.Equal(1, Discover("C?", "S.Test " + Dns.GetHostName() + " " + server.Port));
+			}
+			finally
+			{
+				server.Stop();
+			}
+		}
+
+		/// <summary>
+		/// Sends one request to the discovery group on 127.0.0.1 and counts the expected replies
+		/// that come back within a second.
+		/// </summary>
+		public static int Discover(string request, string expected)
+		{
 			IPAddress group = IPAddress.Parse("239.9.5.75");
 			Socket peer = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 			peer.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 			peer.Bind(new IPEndPoint(IPAddress.Any, 8910));
 			peer.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(group, IPAddress.Loopback));
 			peer.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Loopback.GetAddressBytes());
-			try
-			{
-				string expected = "S.Test " + Dns.GetHostName() + " " + server.Port;
-				Assert.Equal(0, Ask(peer, group, "X?", expected));
-				Assert.Equal(1, Ask(peer, group, "C?", expected));
-			}
-			finally
-			{
-				server.Stop();
-				peer.Close();
-			}
-		}
-
-		// Sends one request and counts the expected replies that come back within a second.
-		static int Ask(Socket peer, IPAddress group, string request, string expected)
-		{
 			peer.SendTo(Packet(request), new IPEndPoint(group, 8910));
 			int replies = 0;
 			byte[] buffer = new byte[1024];
@@ -132,6 +133,7 @@ namespace com.Jallalia.MediaBridge.Tests
 				if (n == Packet(expected).Length && Encoding.UTF8.GetString(buffer, 4, n - 4) == expected)
 					replies++;
 			}
+			peer.Close();
 			return replies;
 		}
 
