@@ -110,3 +110,25 @@ namespace com.Jallalia.MediaBridge.Tests
 		}
 	}
 }
+
+namespace com.Jallalia.MediaBridge.Tests
+{
+	public class PlainPlayerSessionTests
+	{
+		[Fact]
+		public void WithoutACustomHandlerUnknownCommandsGetErr()
+		{
+			using (ProgramFixture program = new ProgramFixture("WinAmp"))
+			using (RemoteClient remote = new RemoteClient(program.Port))
+			{
+				Assert.Equal("WinAmp", program.Form.plugin.Name);
+				Assert.StartsWith("ERR\t", remote.Ask("HELLO"));
+				Assert.StartsWith("ERR\t", remote.Ask("X", "NOPE"));
+				Assert.StartsWith("ERR\t", remote.Ask("S", "MP.Track", "x"));
+				Assert.Equal("L\tUSERPLAYLISTS", remote.Ask("X", "USERPLAYLISTS"));
+				Assert.Equal("OK", remote.Ask("X", "PLAYFILE", "/music/Loose.mp3", "NewPlaylist"));
+				Assert.Equal("Loose", remote.WaitFor("MP.Track", "Loose"));
+			}
+		}
+	}
+}

@@ -157,7 +157,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
         {
             get
             {
-                return MBItemType.Track;
+                return MBItemType.MEDIA;
             }
         }
 

@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using com.Jallalia.MediaBridge.Plugin;
+using com.Jallalia.MediaBridge.Plugin.WinAmp;
+using MediaBridge.Stubs;
+using Xunit;
+
+namespace com.Jallalia.MediaBridge.Tests
+{
+	public class WinAmpTests : IDisposable
+	{
+		com.Jallalia.MediaBridge.Plugin.WinAmp.Plugin plugin = new com.Jallalia.MediaBridge.Plugin.WinAmp.Plugin();
+		PluginInstance instance;
+		ActiveWinamp.Application winamp;
+
+		public WinAmpTests()
+		{
+			TestLibrary.Write();
+			plugin.ShouldHidePlayer = true;
+			plugin.Initialize(TestLibrary.Form());
+			instance = (PluginInstance)plugin.CreateInstance();
+			winamp = instance.WinAmp;
+		}
+
+		public void Dispose()
+		{
+			plugin.Uninitialize();
+		}
+
+		static string Names(MBItem[] items)
+		{
+			return string.Join(",", items.Select(i => i.Name));
+		}
+
+		void Queue(string album)
+		{
+			instance.GetTracksForAlbum(album).Play(PlayMode.NewPlaylist);
+		}
+
+		[Fact]
+		public void StartWaitsForAndHidesWinampAndClosesItOnUninitialize()
+		{
+			IntPtr window = Windows.FindWindow("Winamp v1.x", null);
+			Assert.Equal(7, Windows.GetShowState(window));
+			Assert.Equal(6, plugin.CachedItems.Length);
+			plugin.Uninitialize();
+			Assert.Equal(IntPtr.Zero, Windows.FindWindow("Winamp v1.x", null));
+		}
+
+		[Fact]
+		public void TransportAndState()
+		{
+			Queue("Summer Mix");
+			Assert.True(instance.PlayState);
+			Assert.Equal(0, instance.PlaylistPosition);
+			instance.NextTrack();
+			Assert.Equal(1, instance.PlaylistPosition);
+			instance.PreviousTrack();
+			instance.Pause();
+			Assert.False(instance.PlayState);
+			instance.PlayState = true;
+			Assert.Equal(1, winamp.PlayState);
+			instance.Stop();
+			instance.PlaylistPosition = 1;
+			Assert.True(instance.PlayState);
+			instance.TrackPosition = 75;
+			Assert.Equal(75000, winamp.Position);
+			Assert.Equal(75, instance.TrackPosition);
+
+			instance.Volume = 50;
+			Assert.Equal(127, winamp.Volume);
+			Assert.Equal(49, instance.Volume);
+			instance.Mute = true;
+			Assert.True(instance.Mute);
+			instance.Mute = false;
+			Assert.Equal(127, winamp.Volume);
+			instance.Balance = -50;
+			Assert.Equal(-63, winamp.Panning);
+			Assert.Equal(-49, instance.Balance);
+			instance.ShuffleState = true;
+			instance.ContinuousState = true;
+			Assert.True(winamp.Shuffle && winamp.Repeat && instance.ShuffleState && instance.ContinuousState);
+		}
+
+		[Fact]
+		public void NowPlayingColumnsRatingAndCover()
+		{
+			Assert.Null(instance.CurrentItem);
+			Queue("Blue Lake");
+			MBItem item = instance.CurrentItem;
+			Assert.Same(item, instance.CurrentItem);
+			Assert.Equal("Evening", item.Name);
+			Assert.Equal("03:18", item["TrackLength"]);
+			Assert.Equal("Anna Vale", item["Album Artist (auto)"]);
+			Assert.Equal("2", item["Track #"]);
+			Assert.Equal("Folk", item["Genre"]);
+			item.Rating = 4;
+			Assert.Equal(4, instance.GetCurrentPlaylistItem(0).Rating);
+			Assert.Null(item.AlbumCover);
+			File.WriteAllText(TestLibrary.Dir + "\\Folder.jpg", "");
+			Assert.Equal(TestLibrary.Dir + "\\Folder.jpg", item.GetAlbumCover(ImageSize.Small));
+			instance.NextTrack();
+			Assert.NotSame(item, instance.CurrentItem);
+			winamp.Playlist.Position = 3;
+			Assert.Null(instance.CurrentItem);
+		}
+
+		[Fact]
+		public void CurrentPlaylistAndRemovingThePlayingTrack()
+		{
+			Queue("Summer Mix");
+			instance.GetTracksForAlbum("Blue Lake").Play(PlayMode.Append);
+			Assert.Equal(4, instance.CurrentPlaylistLength);
+			Assert.Equal("Waves,Sunrise,Evening,Morning", Names(instance.CurrentPlaylist));
+			Assert.Equal("Evening", instance.GetCurrentPlaylistItem(2).Name);
+			Assert.Null(instance.GetCurrentPlaylistItem(4));
+			instance.PlaylistPosition = 1;
+			Assert.True(instance.RemovePlaylistFile(1));
+			Assert.Equal("Waves,Evening,Morning", Names(instance.CurrentPlaylist));
+			Assert.True(instance.PlayState);
+			Assert.Equal("Evening", instance.CurrentItem.Name);
+			instance.RemovePlaylistFile(0);
+			Assert.Equal("Evening", instance.CurrentItem.Name);
+		}
+
+		[Fact]
+		public void LibraryLookups()
+		{
+			Assert.Equal("Morning,Evening", Names(instance.SearchLibrary("anna")));
+			Assert.Equal("Neon", Names(instance.SearchLibrary("electro")));
+			Assert.Equal("Sunrise", Names(instance.SearchLibrary("?artist = \"Mira Sol\" or title has \"nothing\"")));
+			Assert.Equal("Evening,Morning", Names(instance.GetTracksForAlbum("Blue Lake").Items));
+			Assert.Equal("Waves", Names(instance.GetTracksForArtistAlbum("The Tides", "Summer Mix").Items));
+			Assert.Equal("", Names(instance.GetTracksForArtistAlbum("The Tides", "Summer").Items));
+			Assert.Equal("Loose", Names(instance.GetTracksForArtistAlbum("Nobody", "").Items));
+			Assert.Equal("Waves,Sunrise", Names(instance.GetTracksForGenreAlbum("Pop", "Summer Mix").Items));
+			Assert.Equal("Loose", Names(instance.GetTracksForGenreAlbum("", "").Items));
+			Assert.Equal("Neon", Names(instance.GetTracksForGenreArtistAlbum("Electronic", "Cobalt Five", "Night Drive").Items));
+			Assert.Equal("", Names(instance.GetTracksForGenreArtistAlbum("Folk", "Cobalt Five", "Night Drive").Items));
+		}
+
+		[Fact]
+		public void PlayingPlaylistsAndFilesWithEachMode()
+		{
+			MBPlaylist blue = instance.GetTracksForAlbum("Blue Lake");
+			blue.Play(PlayMode.NewPlaylist, 0);
+			Assert.Equal("Evening", Names(instance.CurrentPlaylist));
+			blue.Play(PlayMode.Prepend);
+			Assert.Equal("Evening,Morning,Evening", Names(instance.CurrentPlaylist));
+			Assert.Equal(2, instance.PlaylistPosition);
+			instance.GetTracksForAlbum("Summer Mix").Play(PlayMode.Next);
+			instance.GetTracksForAlbum("Night Drive").Play(PlayMode.Append, 0);
+			Assert.Equal("Evening,Morning,Evening,Waves,Sunrise,Neon", Names(instance.CurrentPlaylist));
+
+			Assert.True(instance.PlayFile("/music/Loose.mp3", PlayMode.NewPlaylist, 0));
+			Assert.Equal("Loose", instance.CurrentItem.Name);
+			instance.PlayFile("/elsewhere/Outside.ogg", PlayMode.Append, 0);
+			instance.PlayFile("/music/Mix/02 Waves.mp3", PlayMode.Prepend, 0);
+			instance.PlayFile("/music/Night/01 Neon.wma", PlayMode.Next, 0);
+			Assert.Equal("Waves,Loose,Neon,Outside", Names(instance.CurrentPlaylist));
+			Assert.Equal("Loose", instance.CurrentItem.Name);
+		}
+	}
+}
