@@ -14,5 +14,11 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 		public abstract int Volume {get; set;}
 		public abstract bool GoPage(Guid guidPageId, object pageParameters);
 		public abstract int Dialog(string text, string caption, int dialogType, int timeout, bool isModal);
+		public abstract bool Mute {get; set;}
+		public abstract bool Playing {get; set;}
+		/// <summary>
+		/// Seconds into what Media Center plays.
+		/// </summary>
+		public abstract int TrackTime {get; set;}
 	}
 }

@@ -69,9 +69,9 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 			}
 			else
 			{
-				// pmSet replaces the Media Center list; every other mode appends.
+				// NewPlaylist replaces the Media Center list; every other mode appends.
 				bool append=false;
-				if (mode==PlayMode.pmSet)
+				if (mode==PlayMode.NewPlaylist)
 					append=false;
 				else
 					append=true;

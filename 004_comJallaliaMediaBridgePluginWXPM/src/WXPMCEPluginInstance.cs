@@ -329,8 +329,9 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 			{
 				for (int i=0; i<path.Length; i++)
 				{
-					// The first file replaces the list and the rest append at the head.
-					base.PlayFile(path[i], (i==0)?PlayMode.pmSet:PlayMode.pmAppendHead,i);
+					// The first file replaces the list and the rest append, so they play in the
+					// order given.
+					base.PlayFile(path[i], (i==0)?PlayMode.NewPlaylist:PlayMode.Append,i);
 				}
 			}
 			else
