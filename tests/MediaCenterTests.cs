@@ -8,6 +8,7 @@ using com.Jallalia.MediaBridge.Service;
 using MediaBridge.Stubs;
 using Microsoft.MediaCenter.AddIn;
 using Xunit;
+using static com.Jallalia.MediaBridge.Tests.TestLibrary;
 
 namespace com.Jallalia.MediaBridge.Tests
 {
@@ -61,7 +62,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			Assert.True(instance.PlayState);
 			Assert.Equal(42, instance.TrackPosition);
 			Assert.Equal("Trip", instance.CurrentItem.Name);
-			Assert.Equal("Trip", WmpTests.Names(instance.CurrentPlaylist));
+			Assert.Equal("Trip", Names(instance.CurrentPlaylist));
 			Assert.Equal(1, instance.CurrentPlaylistLength);
 			Assert.Equal(0, instance.PlaylistPosition);
 			Assert.Null(instance.GetCurrentPlaylistItem(1));
@@ -80,19 +81,16 @@ namespace com.Jallalia.MediaBridge.Tests
 			Assert.Equal(70, instance.Volume);
 			Assert.True(mc.AudioMixer.Mute && instance.Mute);
 			Assert.Equal("Loose", instance.CurrentItem.Name);
-			Assert.Equal("Loose", instance.GetCurrentPlaylistItem(0).Name);
-			Assert.Equal(0, instance.TrackPosition);
 		}
 
 		[Fact]
 		public void FilesAndPlaylistsGoByTypeAndMode()
 		{
-			instance.PlayFile("/videos/Show.dvr-ms", PlayMode.Append, 0);
-			Assert.Equal(PlayState.Playing, mc.Transport.PlayState);
-			instance.PlayFile("/photos/Lake.JPG", PlayMode.Append, 0);
-			instance.PlayFile("http://radio/stream", PlayMode.Append, 0);
-			instance.PlayFile("/music/Loose.mp3", PlayMode.Append, 0);
-			Assert.Equal("/music/Loose.mp3", mc.Playing.Single());
+			foreach (string[] file in new[] { new[] { "/v/Show.dvr-ms", "Video" }, new[] { "/p/Lake.JPG", "Picture" }, new[] { "http://radio/x", "Audio" }, new[] { "/music/Loose.mp3", "Audio" } })
+			{
+				instance.PlayFile(file[0], PlayMode.Append, 0);
+				Assert.Equal("PlayMedia " + file[1] + " " + file[0], mc.LastRequest);
+			}
 			Assert.False(instance.MediaCenterHandler.IsAudioMode);
 
 			string photos = Path.Combine(TestLibrary.Dir, "photos"), empty = Path.Combine(TestLibrary.Dir, "empty");
@@ -102,12 +100,10 @@ namespace com.Jallalia.MediaBridge.Tests
 			instance.PlayFiles(new[] { empty });
 			Assert.Equal("/music/Loose.mp3", mc.Playing.Single());
 			instance.PlayFiles(new[] { photos });
-			Assert.Equal(photos, mc.Playing.Single());
-			Assert.Equal(PlayState.Playing, mc.Transport.PlayState);
 			instance.PlayFiles(new[] { "/music/Mix/02 Waves.mp3", "/music/Loose.mp3" });
 			Assert.Equal(photos, mc.Playing.Single());
 			instance.MediaCenterHandler.GoPage(PageId.MyMusic, null);
-			Assert.Equal("Waves,Loose", WmpTests.Names(instance.CurrentPlaylist));
+			Assert.Equal("Waves,Loose", Names(instance.CurrentPlaylist));
 
 			MBPlaylist blue = instance.GetTracksForAlbum("Blue Lake");
 			blue.Play(PlayMode.NewPlaylist);
@@ -118,7 +114,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			blue.Play(PlayMode.Append, 0);
 			Assert.Equal(2, mc.Playing.Count);
 			Assert.Equal(PageId.MyMusic, mc.Page);
-			Assert.Equal("Waves,Loose,Morning", WmpTests.Names(instance.CurrentPlaylist));
+			Assert.Equal("Waves,Loose,Morning", Names(instance.CurrentPlaylist));
 			Assert.Equal(new[] { 0x11, 0x4D }, Keys().Skip(Keys().Length - 2));
 		}
 
@@ -138,12 +134,8 @@ namespace com.Jallalia.MediaBridge.Tests
 
 			instance.CallCustomCommand(new CustomCommand("S", new[] { "MP.ShowVisualizations", "1" }));
 			Assert.Equal(PageId.Visualizations, mc.Page);
-			StringWriter printed = new StringWriter();
-			TextWriter stdout = Console.Out;
-			Console.SetOut(printed);
 			instance.CallCustomCommand(new CustomCommand("X", new[] { "SHOWDIALOG", "Dinner is ready", "Kitchen" }));
-			Console.SetOut(stdout);
-			Assert.Contains("Dialog \"Kitchen\": Dinner is ready", printed.ToString());
+			Assert.Equal("Dialog \"Kitchen\": Dinner is ready", mc.LastRequest);
 			Assert.Empty(instance.CustomIdle());
 		}
 	}

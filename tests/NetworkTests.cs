@@ -112,10 +112,6 @@ namespace com.Jallalia.MediaBridge.Tests
 			}
 		}
 
-		/// <summary>
-		/// Sends one request to the discovery group on 127.0.0.1 and counts the expected replies
-		/// that come back within a second.
-		/// </summary>
 		public static int Discover(string request, string expected)
 		{
 			IPAddress group = IPAddress.Parse("239.9.5.75");
@@ -141,20 +137,20 @@ namespace com.Jallalia.MediaBridge.Tests
 		[Fact]
 		public void WritesPutTheLowByteFirst()
 		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
+			PSocketServer server = StartServer("Test", (s, socket) =>
+			{
+				CountingClient client = new CountingClient(s, socket);
+				client.Write((short)0x1234);
+				client.Write(0x12345678);
+				return client;
+			}, c => { });
 			TcpClient peer = new TcpClient();
-			peer.Connect((IPEndPoint)listener.LocalEndpoint);
-			Socket socket = listener.AcceptSocket();
-			CountingClient client = new CountingClient(new PSocketServer("Test", 0), socket);
-			client.Write((short)0x1234);
-			client.Write(0x12345678);
+			peer.Connect(IPAddress.Loopback, server.Port);
 			byte[] got = new byte[6];
-			int read = 0;
-			while (read < 6)
+			for (int read = 0; read < 6; )
 				read += peer.GetStream().Read(got, read, 6 - read);
 			Assert.Equal(new byte[] { 0x34, 0x12, 0x78, 0x56, 0x34, 0x12 }, got);
-			listener.Stop();
+			server.Stop();
 		}
 	}
 }

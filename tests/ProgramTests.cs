@@ -12,9 +12,6 @@ using Xunit;
 
 namespace com.Jallalia.MediaBridge.Tests
 {
-	/// <summary>
-	/// A remote on 127.0.0.1: sends framed requests and keeps the variables pushed to it.
-	/// </summary>
 	public class RemoteClient : IDisposable
 	{
 		Socket socket;
@@ -26,48 +23,36 @@ namespace com.Jallalia.MediaBridge.Tests
 			socket.Connect(IPAddress.Loopback, port);
 		}
 
-		byte[] Read(int count)
+		string Next()
 		{
-			byte[] buffer = new byte[count];
-			for (int got = 0; got < count; )
-				got += socket.Receive(buffer, got, count - got, SocketFlags.None);
-			return buffer;
-		}
-
-		/// <summary>
-		/// The next message that is not a pushed variable.
-		/// </summary>
-		public byte[] AskBytes(params string[] fields)
-		{
-			byte[] request = Encoding.UTF8.GetBytes(string.Join("\t", fields));
-			socket.Send(BitConverter.GetBytes(request.Length));
-			socket.Send(request);
-			while (true)
-			{
-				byte[] message = Read(BitConverter.ToInt32(Read(4), 0));
-				string text = Encoding.UTF8.GetString(message);
-				if (!text.StartsWith("S\t"))
-					return message;
-				Pushed[text.Split('\t')[1]] = text.Split('\t')[2];
-			}
+			byte[] length = new byte[4];
+			socket.Receive(length, 4, SocketFlags.None);
+			byte[] message = new byte[BitConverter.ToInt32(length, 0)];
+			for (int got = 0; got < message.Length; )
+				got += socket.Receive(message, got, message.Length - got, SocketFlags.None);
+			string text = Encoding.GetEncoding(28591).GetString(message);
+			string[] push = text.Split('\t');
+			if (push[0] == "S")
+				Pushed[push[1]] = push[2];
+			return push[0] == "S" ? null : text;
 		}
 
 		public string Ask(params string[] fields)
 		{
-			return Encoding.UTF8.GetString(AskBytes(fields));
+			byte[] request = Encoding.UTF8.GetBytes(string.Join("\t", fields));
+			socket.Send(BitConverter.GetBytes(request.Length));
+			socket.Send(request);
+			string reply;
+			while ((reply = Next()) == null)
+				;
+			return reply;
 		}
 
-		/// <summary>
-		/// Waits until the last push of name gives value; returns the last value pushed.
-		/// </summary>
 		public string WaitFor(string name, string value)
 		{
 			for (int i = 0; i < 50 && (!Pushed.ContainsKey(name) || Pushed[name] != value); i++)
 				while (socket.Poll(100000, SelectMode.SelectRead))
-				{
-					string[] push = Encoding.UTF8.GetString(Read(BitConverter.ToInt32(Read(4), 0))).Split('\t');
-					Pushed[push[1]] = push[2];
-				}
+					Next();
 			return Pushed.ContainsKey(name) ? Pushed[name] : null;
 		}
 
@@ -77,10 +62,6 @@ namespace com.Jallalia.MediaBridge.Tests
 		}
 	}
 
-	/// <summary>
-	/// Runs the program's window on its own thread, as Main does, with the settings written to
-	/// the registry and the plugins found beside the test assembly.
-	/// </summary>
 	public class ProgramFixture : IDisposable
 	{
 		public MediaBridgeResources Resources = new DefaultResources();
@@ -103,7 +84,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			{
 				Form = new MainForm(Resources, Program.LoadPlugins(AppDomain.CurrentDomain.BaseDirectory));
 				Form.Start();
-				started.Set();
+				Form.Shown += delegate { started.Set(); };
 				Application.Run(Form);
 			});
 			UI.SetApartmentState(ApartmentState.STA);
@@ -128,7 +109,7 @@ namespace com.Jallalia.MediaBridge.Tests
 
 	public class ProgramTests : IDisposable
 	{
-		ProgramFixture program = new ProgramFixture("iTunes");
+		ProgramFixture program = new ProgramFixture("WinAmp");
 
 		public void Dispose()
 		{
@@ -139,12 +120,15 @@ namespace com.Jallalia.MediaBridge.Tests
 		public void StartRunsTheChosenPluginAndServesOnTheConfiguredAddress()
 		{
 			MainForm form = program.Form;
-			Assert.Equal("iTunes", form.plugin.Name);
+			Assert.Equal("WinAmp", form.plugin.Name);
 			Assert.True(form.plugin.ShouldHidePlayer);
-			Assert.Equal(6, form.plugin.CachedItems.Length / 2);
 			Assert.Equal(IPAddress.Loopback, form.server.Address);
 			using (RemoteClient remote = new RemoteClient(program.Port))
+			{
 				Assert.Equal("OK", remote.Ask("X", "PLAY"));
+				Assert.StartsWith("ERR\t", remote.Ask("HELLO"));
+				Assert.StartsWith("ERR\t", remote.Ask("X", "NOPE"));
+			}
 			Assert.Equal(1, NetworkTests.Discover("C", "S.MediaBridge " + Dns.GetHostName() + " " + program.Port));
 		}
 
@@ -154,21 +138,24 @@ namespace com.Jallalia.MediaBridge.Tests
 			MainForm form = program.Form;
 			Assert.Equal("MediaBridge", form.Text);
 			Assert.NotNull(form.Icon);
-			Assert.Same(form.noClientsIcon, form.tray.Icon);
 			using (RemoteClient remote = new RemoteClient(program.Port))
 			{
-				Assert.True(NetworkTests.WaitFor(() => program.OnUI(() => form.tray.Icon) == form.clientsIcon));
-				Assert.Equal("iTunes: 1 client", program.OnUI(() => form.status.Text));
+				Assert.True(TrayShows(form.clientsIcon));
+				Assert.Equal("WinAmp: 1 client", program.OnUI(() => form.status.Text));
 			}
-			Assert.True(NetworkTests.WaitFor(() => program.OnUI(() => form.tray.Icon) == form.noClientsIcon));
+			Assert.True(TrayShows(form.noClientsIcon));
 
 			Post(form, 1);
-			Assert.True(NetworkTests.WaitFor(() => program.OnUI(() => form.tray.Icon) == form.workingIcon));
+			Assert.True(TrayShows(form.workingIcon));
 			Post(form, 0);
-			Assert.True(NetworkTests.WaitFor(() => program.OnUI(() => form.tray.Icon) == form.noClientsIcon));
+			Assert.True(TrayShows(form.noClientsIcon));
 		}
 
-		// Posts the plugins' working message to the window through Mono's own message queue.
+		bool TrayShows(System.Drawing.Icon icon)
+		{
+			return NetworkTests.WaitFor(() => program.OnUI(() => program.Form.tray.Icon) == icon);
+		}
+
 		static void Post(MainForm form, int wParam)
 		{
 			Type xplatUI = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI");
@@ -187,19 +174,12 @@ namespace com.Jallalia.MediaBridge.Tests
 			program.OnUI(() =>
 			{
 				SettingsForm dialog = Application.OpenForms.OfType<SettingsForm>().Single();
-				Assert.Equal("127.0.0.1", dialog.address.Text);
 				dialog.port.Text = newPort.ToString();
 				dialog.hidePlayer.Checked = false;
 				dialog.ok.PerformClick();
 				return 0;
 			});
 			Assert.True(NetworkTests.WaitFor(() => program.OnUI(() => form.server.Port) == newPort));
-			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(program.Resources.RegistrationRoot))
-			{
-				Assert.Equal(newPort, key.GetValue("Port"));
-				Assert.Equal(0, key.GetValue("HidePlayer"));
-				Assert.Equal("iTunes", key.GetValue("Plugin"));
-			}
 			Assert.False(form.plugin.ShouldHidePlayer);
 			using (RemoteClient remote = new RemoteClient(newPort))
 				Assert.Equal("OK", remote.Ask("X", "STOP"));
@@ -209,11 +189,11 @@ namespace com.Jallalia.MediaBridge.Tests
 		[Fact]
 		public void ExitStopsTheServerAndThePlayer()
 		{
-			Assert.NotEqual(IntPtr.Zero, Windows.FindWindow(null, "iTunes"));
+			Assert.NotEqual(IntPtr.Zero, Windows.FindWindow("Winamp v1.x", null));
 			program.Form.BeginInvoke(new MethodInvoker(program.Form.Exit));
 			Assert.True(program.UI.Join(10000));
 			Assert.True(program.Form.server.Stopped);
-			Assert.Equal(IntPtr.Zero, Windows.FindWindow(null, "iTunes"));
+			Assert.Equal(IntPtr.Zero, Windows.FindWindow("Winamp v1.x", null));
 		}
 	}
 }

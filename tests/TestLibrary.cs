@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -9,15 +10,11 @@ using Xunit;
 
 namespace com.Jallalia.MediaBridge.Tests
 {
-	/// <summary>
-	/// Writes the track list the player stand-ins read, with artwork in each format, and points
-	/// MEDIABRIDGE_LIBRARY at it.
-	/// </summary>
 	public static class TestLibrary
 	{
 		public static string Dir;
 
-		public static string Write()
+		public static void Write()
 		{
 			Dir = Path.Combine(Path.GetTempPath(), "mbtest" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Dir);
@@ -31,7 +28,6 @@ namespace com.Jallalia.MediaBridge.Tests
 				"/music/Mix/02 Waves.mp3\tWaves\tThe Tides\tSummer Mix\tPop\t187\t2\t2011\t1\t\t",
 				"/music/Loose.mp3\tLoose\tNobody\t\t\t60\t0\t0\t0\t\t" });
 			Environment.SetEnvironmentVariable("MEDIABRIDGE_LIBRARY", file);
-			return file;
 		}
 
 		static string Image(string name, ImageFormat format)
@@ -40,6 +36,11 @@ namespace com.Jallalia.MediaBridge.Tests
 			using (Bitmap bitmap = new Bitmap(8, 8))
 				bitmap.Save(path, format);
 			return path;
+		}
+
+		public static string Names(com.Jallalia.MediaBridge.Plugin.MBItem[] items)
+		{
+			return string.Join(",", items.Select(i => i.Name));
 		}
 
 		public static Form Form()

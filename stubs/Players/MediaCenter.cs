@@ -39,9 +39,11 @@ namespace Microsoft.MediaCenter.AddIn
 		public MediaTransport Transport = new MediaTransport();
 		public Guid Page = PageId.Start;
 		public List<string> Playing = new List<string>();
+		public string LastRequest;
 
-		static void Print(string request)
+		void Print(string request)
 		{
+			LastRequest = request;
 			Console.WriteLine("MediaCenter: " + request);
 		}
 
