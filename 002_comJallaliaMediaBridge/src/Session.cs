@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using com.Jallalia.MediaBridge.Plugin;
 using com.Jallalia.NetworkShared;
@@ -17,9 +18,9 @@ namespace com.Jallalia.MediaBridge
 	public class Session : PSocketClient
 	{
 		/// <summary>
-		/// The last values the instance's CustomIdle reported, shared by every session.
+		/// The last values each instance's CustomIdle reported, shared by that instance's sessions.
 		/// </summary>
-		static Hashtable customValues = new Hashtable();
+		static ConditionalWeakTable<MBInstance, Hashtable> customValues = new ConditionalWeakTable<MBInstance, Hashtable>();
 
 		CachingPlugin plugin;
 		MBInstance instance;
@@ -128,10 +129,11 @@ namespace com.Jallalia.MediaBridge
 			list.Add(new string[] { "MP.EQ", Flag(instance.EQOn) });
 			for (int band = 0; band < instance.EQBandCount; band++)
 				list.Add(new string[] { "MP.EQ." + band, Convert.ToString(instance.GetEQBand(band)) });
+			Hashtable custom = customValues.GetOrCreateValue(instance);
 			if (instance is CustomHandler)
 				foreach (CustomVariable variable in ((CustomHandler)instance).CustomIdle())
-					customValues[variable.Name] = variable.Value;
-			foreach (DictionaryEntry variable in customValues)
+					custom[variable.Name] = variable.Value;
+			foreach (DictionaryEntry variable in custom)
 				list.Add(new string[] { (string)variable.Key, (string)variable.Value });
 			return list;
 		}
