@@ -38,7 +38,7 @@ namespace com.Jallalia.MediaBridge.Tests
 		{
 			Assert.NotEqual(IntPtr.Zero, Windows.FindWindow(null, "iTunes"));
 			Assert.True(app.BrowserWindow.Minimized);
-			Assert.Equal(6, plugin.CachedItems.Select(i => i.UniqueKey).Distinct().Count());
+			Assert.Equal(6, plugin.CachedItems.Length);
 			plugin.Uninitialize();
 			Assert.Equal(IntPtr.Zero, Windows.FindWindow(null, "iTunes"));
 		}
@@ -74,7 +74,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			MBItem item = instance.CurrentItem;
 			Assert.Same(item, instance.CurrentItem);
 			Assert.Equal("100:01", item["TrackLength"]);
-			Assert.Equal("Cobalt Five", item["Album Artist (auto)"]);
+			Assert.Equal("Cobalt/Five", item["Album Artist (auto)"]);
 			Assert.Equal("2009", item["Year"]);
 			app.CurrentTrack.Rating = 80;
 			Assert.Equal(4, item.Rating);
@@ -82,7 +82,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			Assert.Equal(60, app.CurrentTrack.Rating);
 
 			string jpg = item.GetAlbumCover(ImageSize.Large);
-			Assert.EndsWith("Night Drive - Cobalt Five.jpg", jpg);
+			Assert.EndsWith("Night Drive - Cobalt_Five.jpg", jpg);
 			File.WriteAllText(jpg, "kept");
 			Assert.Equal("kept", File.ReadAllText(item.AlbumCover));
 			File.Delete(jpg);
@@ -123,7 +123,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			Assert.Equal("Morning,Evening", Names(instance.GetTracksForAlbum("Blue Lake").Items));
 			Assert.Equal("Loose", Names(instance.GetTracksForAlbum("").Items));
 			Assert.Equal("Sunrise,Waves", Names(instance.GetTracksForArtistAlbum("(Various)", "Summer Mix").Items));
-			Assert.Equal("Neon", Names(instance.GetTracksForArtistAlbum("Cobalt Five", null).Items));
+			Assert.Equal("Neon", Names(instance.GetTracksForArtistAlbum("Cobalt/Five", null).Items));
 			Assert.Equal("Morning,Evening", Names(instance.GetTracksForGenreAlbum("Folk", "Blue Lake").Items));
 			Assert.Equal("Waves", Names(instance.GetTracksForGenreArtistAlbum("Pop", "The Tides", "Summer Mix").Items));
 			Assert.Equal(new[] { "Library", "Favourites", "Road Trip" }, instance.GetPlaylists());

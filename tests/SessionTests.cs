@@ -66,7 +66,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			Check("X\tPLAY", "OK", "X\tNEXT", "OK", "X\tPREVIOUS", "OK", "X\tNEXT", "OK", "X\tPAUSE", "OK");
 			Assert.Equal("Evening", app.CurrentTrack.Name);
 			Assert.Equal(ITPlayerState.ITPlayerStateStopped, app.PlayerState);
-			Check("X\tSTOP", "OK", "X\tSEARCH\tanna", "1,2", "X\tBROWSE\tGenre", ",Electronic,Folk,Pop", "X\tALBUM\tBlue Lake", "1,2",
+			Check("X\tSTOP", "OK", "X\tSEARCH\tanna", "1,2", "X\tBROWSE\tGenre", ",Electronic,Folk,Pop", "X\tALBUM\tBlue Lake", "1,2", "X\tALBUM\tNone", "", "X\tGENREALBUM\tPop\tNone", "", "X\tGENREARTISTALBUM\tPop\tx\tNone", "",
 				"X\tARTISTALBUM\t(Various)\tSummer Mix", "4,5", "X\tGENREALBUM\tFolk\tBlue Lake", "1,2",
 				"X\tGENREARTISTALBUM\tPop\tThe Tides\tSummer Mix", "5", "X\tPLAYLISTS", "Library,Favourites,Road Trip", "X\tPLAYLIST\tRoad Trip", "1,3",
 				"X\tALBUM\tBlue Lake\tNewPlaylist\t1", "OK", "X\tCURRENTPLAYLIST", "2",

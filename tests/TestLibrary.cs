@@ -23,7 +23,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			File.WriteAllLines(file, new string[] {
 				Dir + "\\01 Morning.mp3\tMorning\tAnna Vale\tBlue Lake\tFolk\t245\t1\t2004\t0\t" + png + "\tFavourites,Road Trip",
 				Dir + "\\02 Evening.mp3\tEvening\tAnna Vale\tBlue Lake\tFolk\t198\t2\t2004\t0\t" + png + "\tFavourites",
-				"/music/Night/01 Neon.wma\tNeon\tCobalt Five\tNight Drive\tElectronic\t6001\t1\t2009\t0\t" + jpg + "\tRoad Trip",
+				"/music/Night/01 Neon.wma\tNeon\tCobalt/Five\tNight Drive\tElectronic\t6001\t1\t2009\t0\t" + jpg + "\tRoad Trip",
 				"/music/Mix/01 Sunrise.mp3\tSunrise\tMira Sol\tSummer Mix\tPop\t212\t1\t2011\t1\t" + bmp + "\t",
 				"/music/Mix/02 Waves.mp3\tWaves\tThe Tides\tSummer Mix\tPop\t187\t2\t2011\t1\t\t",
 				"/music/Loose.mp3\tLoose\tNobody\t\t\t60\t0\t0\t0\t\t" });

@@ -164,11 +164,11 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 				string album = Album;
 				// Without an album name there is no cache file name, so no cover is returned.
 				if (album == null || album.Length == 0) return null;
-				// Characters illegal in Windows file names are replaced so the album can be used
-				// as a file name.
+				// Characters illegal in Windows file names are replaced so the album and artist can
+				// be used as a file name.
 				album = Plugin.RE.Replace(album,"_");
 				if (!track.Compilation)
-					album += " - " + Artist; 
+					album += " - " + Plugin.RE.Replace(Artist ?? "","_"); 
 				String file = PluginInstance.ImageCacheDirectory + "\\" + album + ".jpg";
 
 				if (System.IO.File.Exists(file))
@@ -206,13 +206,20 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 							artwork.SaveArtworkToFile(tmp);
 
 							System.IO.FileStream fs = new System.IO.FileStream(tmp,System.IO.FileMode.Open,System.IO.FileAccess.Read, System.IO.FileShare.Read);
-							System.Drawing.Image im = System.Drawing.Image.FromStream(fs);
-							im.Save(file,System.Drawing.Imaging.ImageFormat.Jpeg);
+							System.Drawing.Image im = null;
+							try
+							{
+								im = System.Drawing.Image.FromStream(fs);
+								im.Save(file,System.Drawing.Imaging.ImageFormat.Jpeg);
+							}
+							finally
+							{
+								if (im != null)
+									im.Dispose();
+								fs.Close();
 
-							im.Dispose();
-							fs.Close();
-
-							System.IO.File.Delete(tmp);
+								System.IO.File.Delete(tmp);
+							}
 
 							return file;
 						}

@@ -97,8 +97,8 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 			
 			IITSourceCollection sources = iTunes.Sources;
 
-			// Also adds the tracks of each library source's same-named playlist, so tracks may
-			// appear twice.
+			// Also adds the tracks of each library source's same-named playlist, unless it is the
+			// library playlist read above.
 			for (int i = 0; i < sources.Count; i++)
 			{
 				IITSource tmp = sources[i+1];
@@ -107,7 +107,7 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 					System.Console.WriteLine("ITSource : "+tmp.Name );
 					IITPlaylistCollection tpcs = tmp.Playlists;
 					IITPlaylist playlist = tpcs.get_ItemByName(tmp.Name);
-					if (playlist != null)
+					if (playlist != null && playlist.playlistID != iTunes.LibraryPlaylist.playlistID)
 					{
 						trackCollection = playlist.Tracks;
 						trackCount = trackCollection.Count;

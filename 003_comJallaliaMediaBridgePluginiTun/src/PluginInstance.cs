@@ -100,10 +100,9 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 			IITPlaylistCollection playlists = iTunes.LibrarySource.Playlists;
 			IITPlaylist playlist = playlists.get_ItemByName(name);
 			
-			// A name found here is cast to a user playlist, so a non-user playlist with that name
-			// makes the cast throw.
+			// A name found here that is not a user playlist gives null.
 			if (playlist != null)
-				return new UserPlaylist((IITUserPlaylist)playlist);
+				return (playlist.Kind == ITPlaylistKind.ITPlaylistKindUser) ? new UserPlaylist((IITUserPlaylist)playlist) : null;
 			else if (create)
 				return new UserPlaylist((IITUserPlaylist)iTunes.CreatePlaylist(name));
 
@@ -171,7 +170,7 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 
 			ArrayList al = new ArrayList();
 			
-			int count = trackCollection.Count;
+			int count = (trackCollection == null) ? 0 : trackCollection.Count;
 			for (int ix = 1; ix <= count; ix++)
 			{
 				IITTrack track = trackCollection.get_ItemByPlayOrder(ix);
@@ -247,7 +246,7 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 			
 			ArrayList al = new ArrayList();
 			
-			int count = trackCollection.Count;
+			int count = (trackCollection == null) ? 0 : trackCollection.Count;
 			for (int ix = 1; ix <= count; ix++)
 			{
 				IITTrack track = trackCollection.get_ItemByPlayOrder(ix);
@@ -283,7 +282,7 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 			
 			ArrayList al = new ArrayList();
 			
-			int count = trackCollection.Count;
+			int count = (trackCollection == null) ? 0 : trackCollection.Count;
 			for (int ix = 1; ix <= count; ix++)
 			{
 				IITTrack track = trackCollection.get_ItemByPlayOrder(ix);
