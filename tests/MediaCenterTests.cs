@@ -93,13 +93,16 @@ namespace com.Jallalia.MediaBridge.Tests
 			}
 			Assert.False(instance.MediaCenterHandler.IsAudioMode);
 
-			string photos = Path.Combine(TestLibrary.Dir, "photos"), empty = Path.Combine(TestLibrary.Dir, "empty");
+			string photos = Path.Combine(TestLibrary.Dir, ".photos"), empty = Path.Combine(TestLibrary.Dir, "empty");
 			Directory.CreateDirectory(empty);
 			Directory.CreateDirectory(photos);
 			File.WriteAllText(Path.Combine(photos, "a.png"), "");
 			instance.PlayFiles(new[] { empty });
 			Assert.Equal("/music/Loose.mp3", mc.Playing.Single());
+			instance.PlayFiles(new[] { "/v/Show.dvr-ms" });
+			Assert.Equal("PlayMedia Video /v/Show.dvr-ms", mc.LastRequest);
 			instance.PlayFiles(new[] { photos });
+			Assert.StartsWith("PlayMedia Picture", mc.LastRequest);
 			instance.PlayFiles(new[] { "/music/Mix/02 Waves.mp3", "/music/Loose.mp3" });
 			Assert.Equal(photos, mc.Playing.Single());
 			instance.MediaCenterHandler.GoPage(PageId.MyMusic, null);

@@ -8,7 +8,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 	public abstract class AbstractHandler: MarshalByRefObject
 	{
 		/// <summary>
-		/// type uses the same codes as callers: 1 audio, 2 video, 9 picture.
+		/// type uses the same codes as callers: 1 audio, 2 video, 9 picture. Returns how many of
+		/// the files Media Center took, so 0 is a failure.
 		/// </summary>
 		public abstract int PlayMediaList(int type, string[] files, bool add);
 		public abstract int Volume {get; set;}

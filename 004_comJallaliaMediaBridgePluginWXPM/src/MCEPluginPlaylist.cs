@@ -83,8 +83,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 				if (ctype==1)
 					((WXPMCEPluginInstance) instance).MediaCenterHandler.GoPage(PageId.MyMusic,null);
 
-				// Reports success whatever PlayMediaList returned.
-				return true;
+				// Reports success only when Media Center played something of the list.
+				return ret>0;
 			}
 		}
 	}

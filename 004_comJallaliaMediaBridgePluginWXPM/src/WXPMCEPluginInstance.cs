@@ -254,16 +254,14 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 				ctype=9;
 			else if (p.StartsWith("http://"))
 			{
-				MediaCenterHandler.PlayMediaList(1, new string[]{path},false);
-				return true;
+				return MediaCenterHandler.PlayMediaList(1, new string[]{path},false)>0;
 			}
 			
 			if (ctype==1 && MediaCenterHandler.IsAudioMode)
 				return base.PlayFile(path,mode,param);
 			else
 			{
-				MediaCenterHandler.PlayMediaList(ctype, new string[]{path},false);
-				return true;
+				return MediaCenterHandler.PlayMediaList(ctype, new string[]{path},false)>0;
 			}
 		}
 
@@ -302,7 +300,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 			for (int i=0; i<path.Length; i++)
 			{
 				// is a directory?
-				if (new FileInfo(path[i]).Attributes != System.IO.FileAttributes.Directory)
+				if (!Directory.Exists(path[i]))
 				{
 					first=path[i];
 					break;
@@ -336,7 +334,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 			}
 			else
 			{
-				if (first.EndsWith(".MPG") || first.EndsWith(".WMV") || first.EndsWith(".AVI"))
+				if (first.EndsWith(".MPG") || first.EndsWith(".WMV") || first.EndsWith(".AVI") || first.EndsWith(".DVR-MS"))
 					ctype=2;
 				else if (first.EndsWith(".BMP") || first.EndsWith(".JPG") || first.EndsWith(".PNG") || first.EndsWith(".GIF"))
 					ctype=9;
