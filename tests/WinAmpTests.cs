@@ -86,6 +86,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			Assert.Equal("03:18", item["TrackLength"]);
 			item.Rating = 4;
 			Assert.Equal(4, instance.GetCurrentPlaylistItem(0).Rating);
+			Assert.Equal(0, instance.GetCurrentPlaylistItem(1).Rating);
 			Assert.Null(item.AlbumCover);
 			File.WriteAllText(TestLibrary.Dir + "\\Folder.jpg", "");
 			Assert.Equal(TestLibrary.Dir + "\\Folder.jpg", item.GetAlbumCover(ImageSize.Small));
@@ -121,7 +122,7 @@ namespace com.Jallalia.MediaBridge.Tests
 			Assert.Equal("", Names(instance.GetTracksForArtistAlbum("The Tides", "Summer").Items));
 			Assert.Equal("Loose", Names(instance.GetTracksForArtistAlbum("Nobody", "").Items));
 			Assert.Equal("Waves,Sunrise", Names(instance.GetTracksForGenreAlbum("Pop", "Summer Mix").Items));
-			Assert.Equal("Neon", Names(instance.GetTracksForGenreArtistAlbum("Electronic", "Cobalt Five", "Night Drive").Items));
+			Assert.Equal("Neon", Names(instance.GetTracksForGenreArtistAlbum("Electronic", "Cobalt/Five", "Night Drive").Items));
 		}
 
 		[Fact]

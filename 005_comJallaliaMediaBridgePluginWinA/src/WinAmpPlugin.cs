@@ -208,11 +208,11 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
         {
             get
             {
-                return plugin.Rating;
+                return media.Rating;
             }
             set
             {
-                plugin.Rating = value;
+                media.Rating = (byte)value;
             }
         }
         public string Artist
@@ -450,7 +450,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                 trackAlbum = item.Album;
                 if (trackAlbum == null)
                     trackAlbum = "";
-                if (trackArtist.Equals(artist) && trackAlbum.Equals(album))
+                if (trackArtist.Equals(artist ?? "") && trackAlbum.Equals(album ?? ""))
                     result.Add(item);
             }
             ActiveWinamp.MediaItem[] results = new ActiveWinamp.MediaItem[result.Count];
@@ -485,7 +485,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                 itemAlbum = item.Album;
                 if (itemAlbum == null)
                     itemAlbum = "";
-                if (itemGenre.Equals(genre) && itemAlbum.Equals(album))
+                if (itemGenre.Equals(genre ?? "") && itemAlbum.Equals(album ?? ""))
                     result.Add(item);
             }
             ActiveWinamp.MediaItem[] results = new ActiveWinamp.MediaItem[result.Count];
@@ -528,7 +528,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
                 itemArtist = item.Artist;
                 if (itemArtist == null)
                     itemArtist = "";
-                if (itemGenre.Equals(genre) && itemArtist.Equals(artist) && itemAlbum.Equals(album))
+                if (itemGenre.Equals(genre ?? "") && itemArtist.Equals(artist ?? "") && itemAlbum.Equals(album ?? ""))
                     result.Add(item);
             }
             ActiveWinamp.MediaItem[] results = new ActiveWinamp.MediaItem[result.Count];
