@@ -91,10 +91,10 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             // RunQueryArray("") returns the whole library as an array indexed from 1, so the loop
             // reads GetValue(i + 1) for i from 0 to Length - 1.
             Array items = (Array)winamp.MediaLibrary.RunQueryArray("");
-            MBItem[] j = new MBItem[items.Length];
+            MBItem[] result = new MBItem[items.Length];
             for (int i = 0; i < items.Length; i++)
-               j[i] = new MediaItem(this, (ActiveWinamp.MediaItem)items.GetValue(i + 1));
-            return j;
+               result[i] = new MediaItem(this, (ActiveWinamp.MediaItem)items.GetValue(i + 1));
+            return result;
         }
         public override bool Initialize(Form form)
         {
@@ -106,9 +106,9 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             // Waits in 250 ms steps, with no timeout, until a Winamp main window exists. Only a
             // window that appeared after the COM object was created is recorded for closing and,
             // optionally, minimized with show command 7.
-            if (hwnd == (IntPtr)0)
+            if (hwnd == IntPtr.Zero)
             {
-                while (hwnd == (IntPtr)0)
+                while (hwnd == IntPtr.Zero)
                 {
                     System.Threading.Thread.Sleep(250);
                     hwnd = NativeWindows.FindWindow("Winamp v1.x", null);
@@ -123,8 +123,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
         {
             // Message 16 is WM_CLOSE; it is posted only to a player window that this plugin waited
             // for during Initialize.
-            if (hwndToClose != (IntPtr)0)
-                NativeWindows.PostMessage(hwndToClose, 16, (UIntPtr)0, (IntPtr)0);
+            if (hwndToClose != IntPtr.Zero)
+                NativeWindows.PostMessage(hwndToClose, 16, UIntPtr.Zero, IntPtr.Zero);
             winamp = null;
 
         }
@@ -151,7 +151,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             this.plugin = plugin;
             this.media = media;
         }
-        #region MyMedia Members
+        #region MBItem Members
 
         public MBItemType Type
         {
@@ -258,14 +258,14 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
         {
             get
             {
-                string dir = media.Filename;
+                string filename = media.Filename;
                 String path;
                 // Cover art is only a Folder.jpg in the track's own directory. A path with no
                 // backslash, or a folder without that file, gives null.
-                int index = dir.LastIndexOf('\\');
+                int index = filename.LastIndexOf('\\');
                 if (index >= 0)
                 {
-                    path = dir.Substring(0, index) + "\\Folder.jpg";
+                    path = filename.Substring(0, index) + "\\Folder.jpg";
                     if (File.Exists(path))
                     {
                         return path;
@@ -287,7 +287,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             this.instance = instance;
             this.mediaItems = mediaItems;
         }
-        #region MyMediaPlaylist Members
+        #region MBPlaylist Members
 
         public MBItem[] Items
         {
@@ -558,10 +558,10 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             else
                 query = query.Substring(1);
             Array items = (Array)library.RunQueryArray(query);
-            MBItem[] j = new MBItem[items.Length];
+            MBItem[] result = new MBItem[items.Length];
             for (int i = 0; i < items.Length; i++)
-                j[i] = new MediaItem(plugin, (ActiveWinamp.MediaItem)items.GetValue(i + 1));
-            return j;
+                result[i] = new MediaItem(plugin, (ActiveWinamp.MediaItem)items.GetValue(i + 1));
+            return result;
         }
         #endregion
         #region PlaylistAndPlayback
@@ -571,14 +571,14 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             // removed, playback stops and then resumes at the same position, which now holds the
             // following track.
             int loc = cur_playlist.Position;
-            bool b = false;
+            bool resume = false;
             if ((loc == (which + 1)) && PlayState)
             {
-                b = true;
+                resume = true;
                 this.Stop();
             }
             cur_playlist.DeleteIndex(which + 1);
-            if (b)
+            if (resume)
             {
                 cur_playlist.Position = loc;
                 Play();
@@ -592,21 +592,21 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             ActiveWinamp.MediaItem item = library.GetItem(path);
             if (item == null)
                 item = winamp.LoadItem(ref path);
-            // upper stays 0 for a new playlist and for Prepend, so the item goes to the front of
+            // loc stays 0 for a new playlist and for Prepend, so the item goes to the front of
             // the queue.
-            int upper = 0;
+            int loc = 0;
             if (mode == PlayMode.NewPlaylist)
             {
                 winamp.StopPlayback();
                 cur_playlist.Clear();
             }
             else if (mode == PlayMode.Append)
-                upper = cur_playlist.Count;
+                loc = cur_playlist.Count;
             else if (mode == PlayMode.Prepend)
-                upper = 0;
+                loc = 0;
             else if (mode == PlayMode.Next)
-                upper = cur_playlist.Position;
-            item.Insert(upper);
+                loc = cur_playlist.Position;
+            item.Insert(loc);
             if (mode == PlayMode.NewPlaylist)
                 winamp.Play();
             return true;
@@ -676,8 +676,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
         {
             get
             {
-                MBItem mimi = this.Plugin.CurrentItem;
-                if (mimi == null)
+                MBItem current = this.Plugin.CurrentItem;
+                if (current == null)
                     return 0;
                 // The player position is in milliseconds and the host works in seconds. Both
                 // directions do nothing while there is no current item, and reading then gives 0.
@@ -685,8 +685,8 @@ namespace com.Jallalia.MediaBridge.Plugin.WinAmp
             }
             set
             {
-                MBItem mimi = this.Plugin.CurrentItem;
-                if (mimi != null)
+                MBItem current = this.Plugin.CurrentItem;
+                if (current != null)
                     winamp.Position = (int)(value * 1000);
             }
         }
