@@ -166,9 +166,9 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 				if (album == null || album.Length == 0) return null;
 				// Characters illegal in Windows file names are replaced so the album and artist can
 				// be used as a file name.
-				album = Plugin.RE.Replace(album,"_");
+				album = Plugin.IllegalFileNameChars.Replace(album,"_");
 				if (!track.Compilation)
-					album += " - " + Plugin.RE.Replace(Artist ?? "","_"); 
+					album += " - " + Plugin.IllegalFileNameChars.Replace(Artist ?? "","_"); 
 				String file = PluginInstance.ImageCacheDirectory + "\\" + album + ".jpg";
 
 				if (System.IO.File.Exists(file))

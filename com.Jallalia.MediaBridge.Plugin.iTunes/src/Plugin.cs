@@ -23,7 +23,7 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 		/// <summary>
 		/// Characters not allowed in Windows file names.
 		/// </summary>
-		public static Regex RE = new Regex("[\\/:*?\"<>|\\\\]");
+		public static Regex IllegalFileNameChars = new Regex("[\\/:*?\"<>|\\\\]");
 
 
 		public Plugin()
@@ -51,7 +51,7 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 		{
 			// Signals the host form that startup is in progress; the finally block always posts
 			// the matching end message.
-			NativeWindows.PostMessage(parent.Handle, 0x8002, (UIntPtr)1u, (IntPtr)0); 
+			NativeWindows.PostMessage(parent.Handle, MainForm.WorkingMessage, (UIntPtr)1u, IntPtr.Zero); 
 			try 
 			{
 				IntPtr hwnd	= NativeWindows.FindWindow(null, "iTunes");
@@ -60,9 +60,9 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 
 				// No window before creating the COM object means this call launched iTunes; it
 				// waits for the window, polling every 250 ms with no timeout.
-				if ((int)hwnd == 0)
+				if (hwnd == IntPtr.Zero)
 				{
-					while ((int)hwnd == 0)
+					while (hwnd == IntPtr.Zero)
 					{
 						hwnd = NativeWindows.FindWindow(null, "iTunes");
 						System.Threading.Thread.Sleep(250);
@@ -76,7 +76,7 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 			}
 			finally
 			{
-				NativeWindows.PostMessage(parent.Handle, 0x8002, (UIntPtr)0u, (IntPtr)0); 
+				NativeWindows.PostMessage(parent.Handle, MainForm.WorkingMessage, UIntPtr.Zero, IntPtr.Zero); 
 			}
 		}
 
@@ -101,12 +101,12 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 			// library playlist read above.
 			for (int i = 0; i < sources.Count; i++)
 			{
-				IITSource tmp = sources[i+1];
-				if (tmp.Kind == ITSourceKind.ITSourceKindLibrary)
+				IITSource source = sources[i+1];
+				if (source.Kind == ITSourceKind.ITSourceKindLibrary)
 				{
-					System.Console.WriteLine("ITSource : "+tmp.Name );
-					IITPlaylistCollection tpcs = tmp.Playlists;
-					IITPlaylist playlist = tpcs.get_ItemByName(tmp.Name);
+					System.Console.WriteLine("ITSource : "+source.Name );
+					IITPlaylistCollection playlists = source.Playlists;
+					IITPlaylist playlist = playlists.get_ItemByName(source.Name);
 					if (playlist != null && playlist.playlistID != iTunes.LibraryPlaylist.playlistID)
 					{
 						trackCollection = playlist.Tracks;

@@ -38,7 +38,7 @@ namespace com.Jallalia.MediaBridge.Plugin.iTunes
 			set {playlist.Name = value; }
 		}
 
-		public void Add(MBItem[] items, PlaylistAddPosition postion)
+		public void Add(MBItem[] items, PlaylistAddPosition position)
 		{
 			foreach(MBItem tmp in items)
 			{

@@ -63,7 +63,7 @@ namespace com.Jallalia.MediaBridge.Plugin
 	public interface MBUserPlaylist
 	{
 		string Name { get; set; }
-		void Add(MBItem[] items, PlaylistAddPosition postion);
+		void Add(MBItem[] items, PlaylistAddPosition position);
 		void Remove(MBItem[] items);
 	}
 
