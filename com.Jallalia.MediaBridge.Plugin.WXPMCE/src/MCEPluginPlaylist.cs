@@ -23,7 +23,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 		private static bool firstAudioPlay=true;
 		public MCEPluginPlaylist(WXPMCEPluginInstance instance,
 			WMPLib.IWMPPlayer4 player,
-			IWMPMedia[] media) : base((PluginInstance) instance,player,media)
+			IWMPMedia[] media) : base(instance,player,media)
 		{
 		}
 

@@ -101,8 +101,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 
 		public CustomVariable[] CustomIdle()
 		{
-			CustomVariable[] list=new CustomVariable[0];
-			return list;
+			return new CustomVariable[0];
 		}
 
 	 
@@ -278,8 +277,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 					return base.CurrentItem;
 				else
 				{
-					MBItem item=MediaCenterHandler.GetMCEItem(0);
-					return item;
+					return MediaCenterHandler.GetMCEItem(0);
 				}
 			}
 		}
@@ -322,7 +320,7 @@ namespace com.Jallalia.MediaBridge.Plugin.WXPMCE
 			}
 
 			first=first.ToUpper();
-			// handle audo
+			// handle audio
 			if (first.EndsWith("MP3") || first.EndsWith("WMA"))
 			{
 				for (int i=0; i<path.Length; i++)
