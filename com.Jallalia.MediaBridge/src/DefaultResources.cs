@@ -10,17 +10,17 @@ namespace com.Jallalia.MediaBridge
 
 		public DefaultResources()
 		{
-			myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
+			myAssembly = Assembly.GetExecutingAssembly();
 		}
 
-		public string HelpURL =>  (Application.StartupPath + @"\nruser.chm");
+		public string HelpURL => Application.StartupPath + @"\nruser.chm";
 
 		/// <summary>
 		/// Subkey path only; the caller chooses the hive.
 		/// </summary>
-		public string RegistrationRoot => ("SOFTWARE\\Jallalia\\NetRemoteServer");
+		public string RegistrationRoot => "SOFTWARE\\Jallalia\\NetRemoteServer";
 
-		public string ApplicationName => ("MediaBridge");
+		public string ApplicationName => "MediaBridge";
 
 		/// <summary>
 		/// Each property read decodes a fresh Image or Icon from the embedded resource, so the

@@ -37,7 +37,7 @@ namespace com.Jallalia.NetworkShared
 			get
 			{
 				if (this.addr_string == null)
-					this.addr_string =IPAddress.Parse(((IPEndPoint)client.RemoteEndPoint).Address.ToString())+":"+((IPEndPoint)client.RemoteEndPoint).Port.ToString();
+					this.addr_string =((IPEndPoint)client.RemoteEndPoint).Address+":"+((IPEndPoint)client.RemoteEndPoint).Port.ToString();
 				return this.addr_string;
 			}
 		}
@@ -108,7 +108,7 @@ namespace com.Jallalia.NetworkShared
 				catch (Exception)
 				{
 				}
-				// PollInterval is read in seconds and Poll takes microseconds, so the default 1000
+				// PollInterval is in milliseconds and Poll takes microseconds, so the default 1000
 				// gives a wait of 1000 * 1000 = 1,000,000 microseconds per poll.
 				int poll_time = poll_interval * 1000;
 

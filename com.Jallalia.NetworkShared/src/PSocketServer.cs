@@ -196,7 +196,6 @@ namespace com.Jallalia.NetworkShared
 				if (listener.Poll(poll_time,SelectMode.SelectRead))
 				{
 					Socket client = listener.Accept();
-					String addr_string = IPAddress.Parse(((IPEndPoint)client.RemoteEndPoint).Address.ToString())+":"+((IPEndPoint)client.RemoteEndPoint).Port.ToString();
 
 					PSocketClient new_client = null;
 					try
